@@ -25,7 +25,7 @@ namespace Tornetec.SetupGen.Logging
         private LoggingRule logRuleFile;
         private LoggingRule logRuleXml;
 
-        private Logger logger;
+        private NLog.Logger logger;
 
         public LoggerNonSingleton()
         {
@@ -853,6 +853,7 @@ namespace Tornetec.SetupGen.Logging
                 try
                 {
                     oldFileLocation = LogFile;
+                    targetFile.FileName = fileName;
                     LogFile = fileName;
 
                     success = true;

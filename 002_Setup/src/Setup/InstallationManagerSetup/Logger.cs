@@ -19,6 +19,17 @@ namespace InstallationManagerSetup
         private string logFile;
         private string logDir;
 
+        /// <summary>
+        /// Gets the shared logger instance, which writes to the log file this logger has created.
+        /// </summary>
+        public static BS.Logger Instance
+        {
+            get
+            {
+                return BS.Logger.Instance;
+            }
+        }
+
         public Logger(string setupGUID)
         {
             var version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
@@ -43,9 +54,9 @@ namespace InstallationManagerSetup
                     "${literal:text=\t} " +
                     @"${message}";
 
-            BS.Logger.Instance.Init(Modes.Console | Modes.LogFile, this.logFile, "torneTec Installation Manager " + version.Major.ToString() + "." + version.Minor.ToString() + " ", null, Encoding.UTF8, fileLayout, consoleLayout);
+            BS.Logger.Instance.Init(Modes.Console | Modes.File, this.logFile, "torneTec Installation Manager " + version.Major.ToString() + "." + version.Minor.ToString() + " ", null, Encoding.UTF8, fileLayout, consoleLayout);
             BS.Logger.Instance.SetLoglevel(Modes.Console, NLog.LogLevel.Warn);
-            BS.Logger.Instance.SetLoglevel(Modes.LogFile, NLog.LogLevel.Trace);
+            BS.Logger.Instance.SetLoglevel(Modes.File, NLog.LogLevel.Trace);
 
             BS.Logger.Instance.LogTraceMessage("torneTec Installation Manager " + version.Major.ToString() + "." + version.Minor.ToString());
             string mainAssemblyVersion = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;

@@ -13,7 +13,6 @@ using torneTec.SetupGen.Helpers.GlobalLogging;
 using torneTec.SetupGen.Helpers.SystemInfo;
 using Tornetec.SetupGen.Logging;
 using Microsoft.Win32;
-using Execute = torneTec.SetupGen.Helpers.Execute;
 
 namespace InstallationManagerSetup
 {
@@ -319,7 +318,7 @@ namespace InstallationManagerSetup
 
             if (File.Exists(CodemeterSetupFile))
             {
-                ReqCMVersion = MSIHelper.GetMsiProductVersionProperty(CodemeterSetupFile);
+                ReqCMVersion = InternalMSIHelper.GetMsiProductVersionProperty(CodemeterSetupFile);
             }
 
 
@@ -393,8 +392,8 @@ namespace InstallationManagerSetup
                     // Read Product Code and Product version from MSI file
                     try
                     {
-                        torneTec.SetupGen.Helpers.MSIHelper.GetMsiProductCodeProperty(packageFile.FullName);
-                        string prodVer = torneTec.SetupGen.Helpers.MSIHelper.GetMsiProductVersionProperty(packageFile.FullName);
+                        InternalMSIHelper.GetMsiProductCodeProperty(packageFile.FullName);
+                        string prodVer = InternalMSIHelper.GetMsiProductVersionProperty(packageFile.FullName);
 
                         packageMsiVersion = new MsiVersion(prodVer);
                         Logger.Instance.LogTraceMessage("MSI file product version: {0}", prodVer);
@@ -439,7 +438,7 @@ namespace InstallationManagerSetup
                     {
                         if (null == installedMsiVersion || installedMsiVersion.CompareTo(packageMsiVersion) < 0)
                         {
-                            int installOutcome = torneTec.SetupGen.Helpers.MSIHelper.MyInstallMsiFile(packageFile, codemeterProductCode, false);
+                            int installOutcome = InternalMSIHelper.MyInstallMsiFile(packageFile, codemeterProductCode, false);
 
                             if (1 == installOutcome || 2 == installOutcome)
                             {
@@ -997,7 +996,7 @@ namespace InstallationManagerSetup
             // Minimum free space should be available on system drive
             ulong minFreeSpace = (ulong)1.5E8; // = 150 000 000 byte = 150 * 1 000 000 byte = 150 MB
 
-            HardwareInfo.GetDiskFreeSpaceEx((Path.GetPathRoot(Environment.SystemDirectory)), out freeBytesAvailable,
+            HardwareInfo.GetDiskFreeSpaceEx((Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData))), out freeBytesAvailable,
                 out totalNumberOfBytes, out totalNumberOfFreeBytes);
 
             // Check which input data exists
@@ -1279,7 +1278,7 @@ namespace InstallationManagerSetup
                             {
                                 string commandArg = "--delete-server 255.255.255.255";
                                 string commandOutput = string.Empty;
-                                torneTec.SetupGen.Helpers.Execute.ExecuteCommandEx(new FileInfo(commandFileName), commandArg, true, out commandOutput);
+                                ExecuteCommandEx(new FileInfo(commandFileName), commandArg, true, out commandOutput);
                             }
                         }
                     }

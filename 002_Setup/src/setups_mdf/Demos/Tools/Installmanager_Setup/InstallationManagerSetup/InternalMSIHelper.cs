@@ -88,7 +88,7 @@ namespace InstallationManagerSetup
                 return Error;
             }
 
-            string sourceMsiDir = Filesystem.EndWithPathSeperator(msiFile.Directory.FullName);
+            string sourceMsiDir = EndWithPathSeperator(msiFile.Directory.FullName);
             string prodCode;
             MsiVersion msiVersion;
             try
@@ -545,7 +545,7 @@ namespace InstallationManagerSetup
             string message = string.Empty;
 
             // Opens the msi-databse and executes the sql-query
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
+            Type type = MsInstallerComInterop.GetTypeFromProgID("WindowsInstaller.Installer");
 
             Installer installer = (Installer)Activator.CreateInstance(type);
 
@@ -571,7 +571,7 @@ namespace InstallationManagerSetup
                 result = record[1];
                 message = String.Format("Query returned {0}", result);
                 Logger.Instance.LogTraceMessage(message);
-                Marshal.FinalReleaseComObject(record);
+                MsInstallerComInterop.FinalReleaseComObject(record);
             }
             else
             {
@@ -581,9 +581,9 @@ namespace InstallationManagerSetup
 
             // close database
             view.Close();
-            Marshal.FinalReleaseComObject(parameters);
-            Marshal.FinalReleaseComObject(view);
-            Marshal.FinalReleaseComObject(database);
+            MsInstallerComInterop.FinalReleaseComObject(parameters);
+            MsInstallerComInterop.FinalReleaseComObject(view);
+            MsInstallerComInterop.FinalReleaseComObject(database);
 
             return result;
         }
@@ -592,7 +592,7 @@ namespace InstallationManagerSetup
         // Returns the product code of a given msi-file, otherwise an empty string
         public static string GetMsiProductCodeProperty(string msiFile)
         {
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
+            Type type = MsInstallerComInterop.GetTypeFromProgID("WindowsInstaller.Installer");
 
             Installer installer = (Installer)Activator.CreateInstance(type);
 
@@ -619,7 +619,7 @@ namespace InstallationManagerSetup
                 message = String.Format("Query returned {0}", result);
                 Logger.Instance.LogTraceMessage(message);
 
-                Marshal.FinalReleaseComObject(record);
+                MsInstallerComInterop.FinalReleaseComObject(record);
             }
             else
             {
@@ -630,8 +630,8 @@ namespace InstallationManagerSetup
 
             // close database
             view.Close();
-            Marshal.FinalReleaseComObject(view);
-            Marshal.FinalReleaseComObject(database);
+            MsInstallerComInterop.FinalReleaseComObject(view);
+            MsInstallerComInterop.FinalReleaseComObject(database);
 
             return result;
         }
@@ -640,7 +640,7 @@ namespace InstallationManagerSetup
         // Returns the product version of a given msi-file, otherwise an empty string
         public static string GetMsiProductVersionProperty(string msiFile)
         {
-            Type type = Type.GetTypeFromProgID("WindowsInstaller.Installer");
+            Type type = MsInstallerComInterop.GetTypeFromProgID("WindowsInstaller.Installer");
 
             Installer installer = (Installer)Activator.CreateInstance(type);
 
@@ -667,7 +667,7 @@ namespace InstallationManagerSetup
                 message = String.Format("Query returned {0}", result);
                 Logger.Instance.LogTraceMessage(message);
 
-                Marshal.FinalReleaseComObject(record);
+                MsInstallerComInterop.FinalReleaseComObject(record);
             }
             else
             {
@@ -678,8 +678,8 @@ namespace InstallationManagerSetup
 
             // close database
             view.Close();
-            Marshal.FinalReleaseComObject(view);
-            Marshal.FinalReleaseComObject(database);
+            MsInstallerComInterop.FinalReleaseComObject(view);
+            MsInstallerComInterop.FinalReleaseComObject(database);
 
             return result;
         }
@@ -689,7 +689,7 @@ namespace InstallationManagerSetup
             return MyInstallMsiFile(fimsi, prodcode, false);
         }
 
-        private static int MyInstallMsiFile(FileInfo fimsi, string prodcode, bool retryAfterReboot)
+        internal static int MyInstallMsiFile(FileInfo fimsi, string prodcode, bool retryAfterReboot)
         {
             int result = OK;
 
@@ -904,7 +904,7 @@ namespace InstallationManagerSetup
                     Logger.Instance.LogInfoMessage("Created directory {0}.", targetDIR.FullName);
                 }
             }
-            string newMSIFile = Filesystem.EndWithPathSeperator(targetDIR.FullName) + msiFile.Name;
+            string newMSIFile = EndWithPathSeperator(targetDIR.FullName) + msiFile.Name;
             try
             {
                 Logger.Instance.LogTraceMessage("Destination file: {0}", newMSIFile);
