@@ -1562,7 +1562,7 @@ namespace InstallationManagerSetup
                     }
 
                     //Check if dir is empty (e.g. all files could noe be moved)
-                    if (diTemp.GetFiles().Length == 0 && diTemp.GetDirectories().Length == 0)
+                    if (diTemp.Exists && diTemp.GetFiles().Length == 0 && diTemp.GetDirectories().Length == 0)
                         diTemp.Delete();
                 }
                 catch (Exception ex)

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 namespace WindowsInstaller {
     [Guid("000C1090-0000-0000-C000-000000000046")]
     [CompilerGenerated]
-    [TypeIdentifier]
     [ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Installer {

@@ -6,7 +6,6 @@ namespace WindowsInstaller {
     [Guid("000C1093-0000-0000-C000-000000000046")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [CompilerGenerated]
-    [TypeIdentifier]
     [ComImport]
     public interface Record {
         [IndexerName("StringData")]

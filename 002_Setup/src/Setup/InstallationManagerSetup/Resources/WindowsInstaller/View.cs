@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace WindowsInstaller {
-    [TypeIdentifier]
     [CompilerGenerated]
     [Guid("000C109C-0000-0000-C000-000000000046")]
     [ComImport]
