@@ -17,19 +17,18 @@ namespace InstallationManagerSetup
         public ProgressDialog()
         {
             this.Text = "torneTec Installation Manager Setup - Progress";
-            this.ClientSize = new Size(520, 260);
+            this.ClientSize = new Size(520, 236);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.ControlBox = false;
-            this.StartPosition = FormStartPosition.CenterScreen;
 
             this.progressList = new ListView();
             this.progressList.View = View.Details;
             this.progressList.HeaderStyle = ColumnHeaderStyle.None;
             this.progressList.Columns.Add("Step", 490);
             this.progressList.Location = new Point(12, 12);
-            this.progressList.Size = new Size(496, 236);
+            this.progressList.Size = new Size(496, 212);
             this.Controls.Add(this.progressList);
         }
 

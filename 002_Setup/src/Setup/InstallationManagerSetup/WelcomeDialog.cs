@@ -138,14 +138,17 @@ namespace InstallationManagerSetup
             if (result == 0)
             {
                 this.messageLabel.Text = "torneTec Installation Manager " + this.version + " has been installed successfully.";
+                progressDialog.addItemToProgressList(this.messageLabel.Text, 1);
             }
             else
             {
-                this.messageLabel.Text = "Errors while installing torneTec Installation Manager or required redistributables!\n\nSee the log file " + this.logger.Logfile();
+                this.messageLabel.Text = "Errors while installing torneTec Installation Manager or required redistributables! See the log file " + this.logger.Logfile();
+                progressDialog.addItemToProgressList(this.messageLabel.Text, 1);
+                progressDialog.addItemToProgressList(string.Empty, 3);
             }
             if (rebootRequired)
             {
-                this.messageLabel.Text += "\n\nRestart required to finish installation.";
+                progressDialog.addItemToProgressList("Restart required to finish installation. Click Restart to restart now.", 1);
                 this.restartButton.Visible = true;
             }
 
@@ -153,7 +156,6 @@ namespace InstallationManagerSetup
             this.installationFinished = true;
             this.actionButton.Text = "Close";
             this.actionButton.Enabled = true;
-            this.Activate();
         }
 
         private void ActionButton_Click(object sender, EventArgs e)
@@ -181,6 +183,8 @@ namespace InstallationManagerSetup
             this.actionButton.Enabled = false;
             this.cancelButton.Enabled = false;
             ProgressDialog progressDialog = new ProgressDialog();
+            progressDialog.StartPosition = FormStartPosition.Manual;
+            progressDialog.Location = this.Location;
             progressDialog.Show(this);
 
             Thread installThread = new Thread(() => Helpers.InstallIMRedists(this, progressDialog, this.version, this.logger, this.verbose,
