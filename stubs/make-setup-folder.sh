@@ -11,7 +11,7 @@ out="$here/out"
 timestamp=$(date +%Y-%m-%d_%H-%M)
 
 build() { # project assembly-name version
-  [ -f "$out/$2/$2.exe" ] || dotnet build "$here/$1" -c Release -nologo -v q -p:AssemblyName="$2" -p:Version="$3" \
+  [ -f "$out/$2/$2.exe" ] || dotnet build "$here/$1" -c Release -nologo -v q -nodeReuse:false -p:UseSharedCompilation=false -p:AssemblyName="$2" -p:Version="$3" \
     -p:IntermediateOutputPath="obj/$2/" -o "$out/$2" >&2
 }
 msi() { # folder file product-name version product-code
@@ -21,7 +21,7 @@ msi() { # folder file product-name version product-code
   cp "$out/msi/$2" "$dir/$1/$2"
 }
 
-[ -f "$out/Setup/msiexec.exe" ] || dotnet build "$here/WindowsInstaller" -c Release -nologo -v q -o "$out/Setup" >&2
+[ -f "$out/Setup/msiexec.exe" ] || dotnet build "$here/WindowsInstaller" -c Release -nologo -v q -nodeReuse:false -p:UseSharedCompilation=false -o "$out/Setup" >&2
 build Redistributables VC_redist.x86 14.40.33810.0
 build Redistributables VC_redist.x64 14.40.33810.0
 build Redistributables CodeMeterRuntime 8.20.6539.500

@@ -69,8 +69,8 @@ namespace torneTec.SetupGen.Helpers.MsInstallerInterface
                 return Type.GetTypeFromProgID(progID);
             }
 
-            string folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            foreach (string file in Directory.GetFiles(folder, "*.dll").Concat(Directory.GetFiles(folder, "*.exe")))
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            foreach (string file in Directory.GetFiles(folder, "*.exe").Concat(Directory.GetFiles(folder, "*.dll")))
             {
                 Type[] types;
                 try
