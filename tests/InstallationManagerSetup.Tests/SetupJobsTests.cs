@@ -140,6 +140,24 @@ namespace InstallationManagerSetup.Tests
         }
 
         [Fact]
+        public void CodeMeter_FailuresExit1_AndAMissingSetupIsSkipped()
+        {
+            // The CodeMeter server path can't be read after the install
+            this.WriteRegistryValue(@"SOFTWARE/WIBU-SYSTEMS/CodeMeter/Server/CurrentVersion", "Version", "8.20");
+            Assert.Equal(1, this.RunSetup("--nogui", out _));
+            Directory.Delete(Path.Combine(this.Registry, "LocalMachine", "software/wibu-systems/codemeter/server"), true);
+
+            File.Delete(Path.Combine(this.dir, "WibuKey", "CodeMeterRuntime.exe"));
+            Assert.Equal(0, this.RunSetup("--nogui", out _));
+
+            // A newer reduced CodeMeter MSI that Windows Installer refuses (no ProductName)
+            string msi = TestEnvironment.BuildMsi(Path.Combine(this.dir, "WibuKey", "CodeMeterRuntime64Reduced.msi"), "CB303944-14EB-4097-95D6-04F235AC8609", "9.0.0");
+            Assert.Equal(0, TestEnvironment.Run("msibuild", $"\"{msi}\" -q \"DELETE FROM Property WHERE Property = 'ProductName'\""));
+            Assert.Equal(1, this.RunSetup("--nogui", out string log));
+            Assert.Contains("Errors while installing torneTec Installation Manager or required redistributables!", log);
+        }
+
+        [Fact]
         public void MissingInstallationManagerMsi_Exits1()
         {
             File.Delete(Path.Combine(this.dir, "InstallationManager", "DSInstallationManager.msi"));

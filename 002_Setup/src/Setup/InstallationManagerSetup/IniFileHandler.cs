@@ -100,7 +100,7 @@ namespace InstallationManagerSetup
                     {
                         if (strData.StartsWith("["))
                         {
-                            strSection = strData.Substring(1, strData.Length - 2);
+                            strSection = strData.Substring(1, strData.Length - (strData.EndsWith("]") ? 2 : 1));
 
                             //Currently spaces at the beginning or end of a section name are not allowed and removed.
                             strSection = strSection.Trim();

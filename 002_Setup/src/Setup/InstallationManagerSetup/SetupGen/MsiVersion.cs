@@ -86,7 +86,7 @@ namespace torneTec.SetupGen.Helpers
         /// <inheritdoc/>
         public override int GetHashCode()
         {
-            return (this.version.Major << 20) ^ (this.version.Minor << 10) ^ this.version.Build;
+            return (this.version.Major << 20) ^ (this.version.Minor << 10) ^ Math.Max(this.version.Build, 0);
         }
 
         /// <summary>

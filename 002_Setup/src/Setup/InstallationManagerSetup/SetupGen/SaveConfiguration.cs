@@ -28,7 +28,8 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
             {
                 foreach (string instanceName in instances?.GetSubKeyNames() ?? new string[0])
                 {
-                    string root = instances.OpenSubKey(instanceName)?.GetValue("InstallationRoot")?.ToString() ?? string.Empty;
+                    using RegistryKey instance = instances.OpenSubKey(instanceName);
+                    string root = instance?.GetValue("InstallationRoot")?.ToString() ?? string.Empty;
                     string info = Path.Combine(root, "InstallationSet", "Info", "InstallationSetInstance.xml");
                     string release = File.Exists(info) ? (string)XDocument.Load(info).Root.Attribute("Release") : null;
                     configuration.Add(new XElement("InstallationInstance",

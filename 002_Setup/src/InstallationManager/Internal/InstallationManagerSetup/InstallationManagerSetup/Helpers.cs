@@ -307,7 +307,7 @@ namespace InstallationManagerSetup
 
             // Get version from CM Runtime 32bit or 64bit reduced installation
             string CodemeterSetupFile = Path.Combine(grSetupsPath, "WibuKey", "CodeMeterRuntime.exe");
-            string ReqCMVersion = string.Empty;
+            string ReqCMVersion = "0.0.0.0";
 
             if (File.Exists(CodemeterSetupFile))
             {
@@ -439,6 +439,7 @@ namespace InstallationManagerSetup
                         if (null == installedMsiVersion || installedMsiVersion.CompareTo(packageMsiVersion) < 0)
                         {
                             int installOutcome = InternalMSIHelper.MyInstallMsiFile(packageFile, codemeterProductCode, false);
+                            retval = installOutcome;
 
                             if (1 == installOutcome || 2 == installOutcome)
                             {
@@ -1286,6 +1287,7 @@ namespace InstallationManagerSetup
                 catch
                 {
                     retValue = 1;
+                    retValueTotal += retValue;
                 }
                 finally
                 {
@@ -1768,7 +1770,7 @@ namespace InstallationManagerSetup
 
                     try
                     {
-                        XmlReader Reader = XmlReader.Create(Path.Combine(Application.StartupPath, "Config.xml"));
+                        using (XmlReader Reader = XmlReader.Create(Path.Combine(Application.StartupPath, "Config.xml")))
                         while (Reader.Read())
                         {
                             if (Reader.NodeType == XmlNodeType.Element &&
@@ -1821,14 +1823,15 @@ namespace InstallationManagerSetup
 
             try
             {
-                RegistryKey BaseRegKey = Registry.LocalMachine.OpenSubKey(RegPath);
+                using RegistryKey BaseRegKey = Registry.LocalMachine.OpenSubKey(RegPath);
                 if (null == BaseRegKey)
                 {
                     return ReleaseStrings.ToArray();
                 }
                 foreach (string SubName in BaseRegKey.GetSubKeyNames())
                 {
-                    string root = BaseRegKey.OpenSubKey(SubName)?.GetValue("InstallationRoot")?.ToString();
+                    using RegistryKey SubRegKey = BaseRegKey.OpenSubKey(SubName);
+                    string root = SubRegKey?.GetValue("InstallationRoot")?.ToString();
                     if (null != root)
                     {
                         string path = Path.Combine(root, "InstallationSet", "Info", "InstallationSetInstance.xml");

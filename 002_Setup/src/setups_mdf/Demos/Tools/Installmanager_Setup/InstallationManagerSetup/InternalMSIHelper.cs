@@ -766,7 +766,7 @@ namespace InstallationManagerSetup
                             string logFileNameAfterReboot = CreateMSILogfileName(prodcode);
                             logFileNameAfterReboot = logFileNameAfterReboot.Replace("torneTecInstaller", "torneTecInstall_Reboot");
 
-                            string argumentsAfterReboot = "\"" + fileLocation + "\"" + @" /i " + msiFileName + " /quiet /norestart /l*v \"" + logFileNameAfterReboot + "\"";
+                            string argumentsAfterReboot = "\"" + fileLocation + "\"" + @" /i " + msiFileName + " /quiet /norestart /l*v " + logFileNameAfterReboot;
 
                             string keyName = "torneTecInstallAfterReboot" + numRunOnceValuesCreated.ToString();
 
@@ -956,7 +956,7 @@ namespace InstallationManagerSetup
             //  information from the variables fileLocation and the 
             //  arguments before executing the process.
             ProcessStartInfo installProcess = new ProcessStartInfo();
-            installProcess.FileName = @"msiexec.exe";
+            installProcess.FileName = Path.Combine(Environment.SystemDirectory, "msiexec.exe");
 
             // arguments for the windows installer
             string arguments = @"/x " + productCode + " /quiet /norestart /l*v " + logFileName;
