@@ -42,7 +42,7 @@ namespace InstallationManagerSetup.Tests
         }
 
         [Fact]
-        public void LoggerNonSingleton_SetNewLoggingFile_SendsLaterMessagesToTheNewFile()
+        public void LoggerNonSingleton_SetNewLoggingFile_SendsLaterMessagesToTheNewFile_AndAnotherInstanceKeepsItsOwn()
         {
             string first = Path.Combine(this.folder, "first.log");
             string second = Path.Combine(this.folder, "second.log");
@@ -56,13 +56,20 @@ namespace InstallationManagerSetup.Tests
             Assert.Contains("before redirect", TestEnvironment.ReadShared(first));
             Assert.DoesNotContain("after redirect", TestEnvironment.ReadShared(first));
             Assert.Contains("after redirect", TestEnvironment.ReadShared(second));
+
+            string third = Path.Combine(this.folder, "third.log");
+            new LoggerNonSingleton().Init(Modes.File, third, "OtherNonSingletonTest", null);
+            logger.LogInfoMessage("after another instance");
+            Assert.Contains("after another instance", TestEnvironment.ReadShared(second));
+            Assert.False(File.Exists(third));
         }
 
         [Fact]
-        public void ArchiveLogger_WritesTabSeparatedDateCategoryLevelMessage()
+        public void ArchiveLogger_WritesTabSeparatedDateCategoryLevelMessage_ToItsOwnFile()
         {
             string file = Path.Combine(this.folder, "archive.log");
             using (ArchiveLogger logger = new ArchiveLogger(file, Path.Combine(this.folder, "archive.{#}.log"), "ArchiveTest"))
+            using (new ArchiveLogger(Path.Combine(this.folder, "other.log"), Path.Combine(this.folder, "other.{#}.log"), "OtherArchiveTest"))
             {
                 logger.LogWarnMessageWithCategory("archived message", "Setup");
             }

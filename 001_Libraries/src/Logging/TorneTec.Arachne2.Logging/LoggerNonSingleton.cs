@@ -17,6 +17,7 @@ namespace Tornetec.SetupGen.Logging
 
         private static readonly object LockObject = new object();
 
+        private readonly LogFactory logFactory = new LogFactory();
         private readonly LoggingConfiguration logConfig;
         private ColoredConsoleTarget targetConsole;
         private FileTarget targetFile;
@@ -31,7 +32,7 @@ namespace Tornetec.SetupGen.Logging
         {
             SetupGenLog4JXmlEventLayoutRenderer.Register();
             SetupGenLog4JXmlEventLayout.Register();
-            logConfig = new LoggingConfiguration();
+            logConfig = new LoggingConfiguration(logFactory);
             MinimumLevel = LogLevel.Info;
         }
 
@@ -42,6 +43,8 @@ namespace Tornetec.SetupGen.Logging
 
         public void Dispose()
         {
+            targetFile?.Dispose();
+            targetXmlFile?.Dispose();
             if (targetConsole == null)
             {
                 return;
@@ -135,8 +138,8 @@ namespace Tornetec.SetupGen.Logging
                 }
             }
 
-            LogManager.Configuration = logConfig;
-            logger = LogManager.GetLogger(className);
+            logFactory.Configuration = logConfig;
+            logger = logFactory.GetLogger(className);
         }
 
         public void Init(Modes logmode, string fileName, string className, string xmlFileName, LogLevel level)
@@ -207,16 +210,16 @@ namespace Tornetec.SetupGen.Logging
                 }
             }
 
-            LogManager.Configuration = logConfig;
-            logger = LogManager.GetLogger(className);
+            logFactory.Configuration = logConfig;
+            logger = logFactory.GetLogger(className);
         }
 
         public void InitXml(string filename, string className)
         {
             EnableConsoleLogging();
             EnableXmlLogging(filename);
-            LogManager.Configuration = logConfig;
-            logger = LogManager.GetLogger(className);
+            logFactory.Configuration = logConfig;
+            logger = logFactory.GetLogger(className);
         }
 
         public void LogInfoMessage(string mytext)
@@ -861,7 +864,7 @@ namespace Tornetec.SetupGen.Logging
                 catch (Exception ex)
                 {
                     LogErrorMessage("Redirecting the log file location to <{0}> failed. Exception: {1}.", fileName, ex.Message);
-                    var trace = new StackTrace();
+                    var trace = new StackTrace(ex);
                     LogErrorMessage(trace.ToString());
                 }
             }

@@ -17,6 +17,7 @@ namespace Tornetec.SetupGen.Logging
         private const string DsCategoryName = "DsCategory";
         private static readonly Object LockObject = new Object();
 
+        private LogFactory logFactory = new LogFactory();
         private NLog.Config.LoggingConfiguration logConfig = null;
         private FileTarget targetFile = null;
         private LoggingRule logRuleFile = null;
@@ -39,7 +40,7 @@ namespace Tornetec.SetupGen.Logging
                 this.LogFileName = fi.FullName;
             }
             targetFile = new FileTarget(this.LogFileName);
-            logConfig = new LoggingConfiguration();
+            logConfig = new LoggingConfiguration(logFactory);
             MinimumLevel = LogLevel.Trace;
             logRuleFile = new LoggingRule("*", this.MinimumLevel, targetFile);
             logConfig.LoggingRules.Add(logRuleFile);
@@ -60,8 +61,8 @@ namespace Tornetec.SetupGen.Logging
             layout.Columns.Add(messageCol);
             layout.Columns.Add(exceptCol);
             targetFile.Layout = layout;
-            NLog.LogManager.Configuration = logConfig;
-            this.logger = NLog.LogManager.GetLogger(className);
+            logFactory.Configuration = logConfig;
+            this.logger = logFactory.GetLogger(className);
         }
 
         public ArchiveLogger(LogLevel minimumLevel, string fileName, string archivePattern, string className)
@@ -78,7 +79,7 @@ namespace Tornetec.SetupGen.Logging
                 this.LogFileName = fi.FullName;
             }
             targetFile = new FileTarget(this.LogFileName);
-            logConfig = new LoggingConfiguration();
+            logConfig = new LoggingConfiguration(logFactory);
             MinimumLevel = minimumLevel;
             logRuleFile = new LoggingRule("*", this.MinimumLevel, targetFile);
             logConfig.LoggingRules.Add(logRuleFile);
@@ -99,8 +100,8 @@ namespace Tornetec.SetupGen.Logging
             layout.Columns.Add(messageCol);
             layout.Columns.Add(exceptCol);
             targetFile.Layout = layout;
-            NLog.LogManager.Configuration = logConfig;
-            this.logger = NLog.LogManager.GetLogger(className);
+            logFactory.Configuration = logConfig;
+            this.logger = logFactory.GetLogger(className);
         }
         #endregion
 

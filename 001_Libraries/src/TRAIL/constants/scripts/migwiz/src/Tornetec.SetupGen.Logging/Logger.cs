@@ -127,6 +127,8 @@ namespace Tornetec.SetupGen.Logging
         /// </summary>
         public void Dispose()
         {
+            this.targetFile?.Dispose();
+            this.targetXmlFile?.Dispose();
             if (this.targetConsole == null)
             {
                 return;
@@ -360,7 +362,7 @@ namespace Tornetec.SetupGen.Logging
                 {
                     this.LogErrorMessage("Redirecting the log file location to <{0}> failed. Exception: {1}.", fileName, e.Message);
 
-                    StackTrace exceptionTrace = new StackTrace();
+                    StackTrace exceptionTrace = new StackTrace(e);
                     this.LogErrorMessage(exceptionTrace.ToString());
                     success = false;
                 }
