@@ -1327,16 +1327,13 @@ namespace Tornetec.SetupGen.Logging
                 return;
             }
 
-            SetupGenLog4JXmlEventLayoutRenderer.Register();
-            SetupGenLog4JXmlEventLayout.Register();
-
             this.targetXmlFile = new FileTarget();
             //Filename of the XML file
             this.targetXmlFile.FileName = filename;
 
             this.logConfig.AddTarget("xml", this.targetXmlFile);
             // Output format
-            this.targetXmlFile.Layout = new SetupGenLog4JXmlEventLayout();
+            this.targetXmlFile.Layout = new Log4JXmlEventLayout();
 
             // Rules for mapping loggers to targets            
             this.logRuleXml = new LoggingRule("*", this.MinimumLevel, this.targetXmlFile);

@@ -30,8 +30,6 @@ namespace Tornetec.SetupGen.Logging
 
         public LoggerNonSingleton()
         {
-            SetupGenLog4JXmlEventLayoutRenderer.Register();
-            SetupGenLog4JXmlEventLayout.Register();
             logConfig = new LoggingConfiguration(logFactory);
             MinimumLevel = LogLevel.Info;
         }
@@ -948,7 +946,7 @@ namespace Tornetec.SetupGen.Logging
                 FileName = filename
             };
             logConfig.AddTarget("xml", targetXmlFile);
-            targetXmlFile.Layout = new SetupGenLog4JXmlEventLayout();
+            targetXmlFile.Layout = new Log4JXmlEventLayout();
             logRuleXml = new LoggingRule("*", MinimumLevel, targetXmlFile);
             logConfig.LoggingRules.Add(logRuleXml);
         }
