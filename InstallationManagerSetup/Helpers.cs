@@ -29,8 +29,8 @@ namespace InstallationManagerSetup
         /// -1: Error reading required MSI properties.
         /// 0: No installation manager installation found.
         /// 1: Same version installed
-        /// 2: Newer version installed
-        /// 3: Older version installed
+        /// 2: Older version installed
+        /// 3: Newer version installed
         /// </returns>
         public static int CheckForInstallationManager(string grSetupsPath)
         {
@@ -583,15 +583,15 @@ namespace InstallationManagerSetup
                 Logger.Instance.LogTraceMessage("File version of .Net 8.0 installer: " + version.ToString());
                 // Directories name style is 8.X.X
                 string installationRoot = string.Empty;
-                RegistryKey ispfKey = null;
+                RegistryKey programFilesKey = null;
                 try
                 {
-                    ispfKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                    ispfKey = ispfKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion");
-                    if (ispfKey != null)
+                    programFilesKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                    programFilesKey = programFilesKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion");
+                    if (programFilesKey != null)
                     {
-                        installationRoot = ispfKey.GetValue("ProgramFilesDir").ToString();
-                        ispfKey.Close();
+                        installationRoot = programFilesKey.GetValue("ProgramFilesDir").ToString();
+                        programFilesKey.Close();
                     }
                 }
                 catch
@@ -599,9 +599,9 @@ namespace InstallationManagerSetup
                 }
                 finally
                 {
-                    if (ispfKey != null)
+                    if (programFilesKey != null)
                     {
-                        ispfKey.Close();
+                        programFilesKey.Close();
                     }
                 }
 
@@ -619,9 +619,9 @@ namespace InstallationManagerSetup
                     if (netCoreVersionsInstalled is { Length: > 0 })
                     {
                         var foundSameMajorVersion = false;
-                        foreach (string direction in netCoreVersionsInstalled)
+                        foreach (string directory in netCoreVersionsInstalled)
                         {
-                            var currentDir = new DirectoryInfo(direction);
+                            var currentDir = new DirectoryInfo(directory);
                             // need only check same release major version
                             if (currentDir.Name.StartsWith(majorVersion))
                             {
@@ -653,9 +653,9 @@ namespace InstallationManagerSetup
                     if (windowsDesktopVersionsInstalled is { Length: > 0 })
                     {
                         var foundSameMajorVersion = false;
-                        foreach (string direction in windowsDesktopVersionsInstalled)
+                        foreach (string directory in windowsDesktopVersionsInstalled)
                         {
-                            var currentDir = new DirectoryInfo(direction);
+                            var currentDir = new DirectoryInfo(directory);
                             // need only check same release major version
                             if (currentDir.Name.StartsWith(majorVersion))
                             {
@@ -691,9 +691,9 @@ namespace InstallationManagerSetup
                     if (dotNetDesktopAspNetCoreVersionsInstalled is { Length: > 0 })
                     {
                         var foundSameMajorVersion = false;
-                        foreach (string direction in dotNetDesktopAspNetCoreVersionsInstalled)
+                        foreach (string directory in dotNetDesktopAspNetCoreVersionsInstalled)
                         {
-                            var currentDir = new DirectoryInfo(direction);
+                            var currentDir = new DirectoryInfo(directory);
                             // need only check same release major version
                             if (currentDir.Name.StartsWith(majorVersion))
                             {

@@ -27,12 +27,12 @@ namespace InstallationManagerSetup
 
         public int InstallSingleMSIFile(string msiFileName, string destinationDirName, bool forceRepair)
         {
-            return InstallSingleMSIFile(msiFileName, (string[]) null, destinationDirName, forceRepair, false);
+            return InstallSingleMSIFile(msiFileName, null, destinationDirName, forceRepair, false);
         }
 
         public int InstallSingleMSIFile(string msiFileName, string destinationDirName, bool forceRepair, bool rebootOnModify)
         {
-            return InstallSingleMSIFile(msiFileName, (string[]) null, destinationDirName, forceRepair, rebootOnModify);
+            return InstallSingleMSIFile(msiFileName, null, destinationDirName, forceRepair, rebootOnModify);
         }
 
         /// <param name="msiFileName">Full name of the MSI file.</param>
@@ -775,7 +775,7 @@ namespace InstallationManagerSetup
                             numRunOnceValuesCreated++;
 
                             Logger.Instance.LogInfoMessage("Create RunOnce key. Name: \"{0}\", Value: \"{1}\".", keyName, argumentsAfterReboot);
-                            RunOnce.MakeOneRunceEntry(keyName, argumentsAfterReboot);
+                            RunOnce.MakeRunOnceEntry(keyName, argumentsAfterReboot);
                         }
 
                         break;

@@ -92,7 +92,7 @@ namespace InstallationManagerSetup
                         Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("User selected cancel.");
                         //installation was canceled
                         Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 0");
-                        Environment.Exit((int)0);
+                        Environment.Exit(0);
                     }
                     else
                     {
@@ -114,7 +114,7 @@ namespace InstallationManagerSetup
                 }
                 Tornetec.SetupGen.Logging.Logger.Instance.LogErrorMessage("To install this application, you need administrator rights on your computer. torneTec Installation Manager setup aborts now.");
                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 1");
-                Environment.Exit((int)1);
+                Environment.Exit(1);
             }
 
             //Check installed releases - oldest compatible release is 2017-B
@@ -155,7 +155,7 @@ namespace InstallationManagerSetup
                             {
                                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage($"User cancelled Setup.");
                                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 0");
-                                Environment.Exit((int)0);
+                                Environment.Exit(0);
                             }
                             else //press retry - check process list again
                             {
@@ -166,7 +166,7 @@ namespace InstallationManagerSetup
                         {
                             Tornetec.SetupGen.Logging.Logger.Instance.LogErrorMessage($"torneTec Installation Manager setup aborts now.");
                             Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 1");
-                            Environment.Exit((int)1);
+                            Environment.Exit(1);
                         }
                     }
                 }
@@ -205,7 +205,7 @@ namespace InstallationManagerSetup
                     MessageBox.Show("Installation Manager MSI file not found.\n\ntorneTec Installation Manager setup aborts now.", "torneTec Installation Manager Setup", MessageBoxButtons.OK);
                 }
                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 1");
-                Environment.Exit((int)1);
+                Environment.Exit(1);
             }
             if (imInstallationInfo == 0)
             {
@@ -221,7 +221,7 @@ namespace InstallationManagerSetup
                     Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("Same version of torneTec Installation Manager is already installed.");
                     Helpers.SaveConfig();
                     Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 0");
-                    Environment.Exit((int)0);
+                    Environment.Exit(0);
                 }
                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("Same version of torneTec Installation Manager is already installed. Will be repaired.");
                 repairFlag = true;
@@ -241,7 +241,7 @@ namespace InstallationManagerSetup
                 { 
                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 5");
                 Helpers.SaveConfig();
-                Environment.Exit((int)5);
+                Environment.Exit(5);
                 }
             }
 
@@ -262,7 +262,7 @@ namespace InstallationManagerSetup
                 {
                     Tornetec.SetupGen.Logging.Logger.Instance.LogErrorMessage("Not enough disk space to install torneTec Installation Manager!");
                     Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 1");
-                    Environment.Exit((int)1);
+                    Environment.Exit(1);
                 }
 
                 //install
@@ -281,7 +281,7 @@ namespace InstallationManagerSetup
                 {
                     Tornetec.SetupGen.Logging.Logger.Instance.LogErrorMessage($"Errors while installing torneTec Installation Manager or required redistributables!");
                     Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: 1");
-                    Environment.Exit((int)1);
+                    Environment.Exit(1);
                 }
                 else
                 {
@@ -295,7 +295,7 @@ namespace InstallationManagerSetup
 
                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("finished.");
                 Tornetec.SetupGen.Logging.Logger.Instance.LogTraceMessage("INSTALLER_GLOBALRETURN: " + result);
-                Environment.Exit((int)result);
+                Environment.Exit(result);
             }
         }
 

@@ -12,11 +12,11 @@ namespace Tornetec.SetupGen.Logging
             XmlDocument doc = new XmlDocument();
             doc.Load(filename);
             if (doc.DocumentElement == null) { return; }
-            XmlAttribute att01 = doc.DocumentElement.Attributes["AddinAssemblyVersion"];
-            XmlAttribute att02 = doc.DocumentElement.Attributes["AddinFileVersion"];
+            XmlAttribute assemblyVersionAttribute = doc.DocumentElement.Attributes["AddinAssemblyVersion"];
+            XmlAttribute fileVersionAttribute = doc.DocumentElement.Attributes["AddinFileVersion"];
             string av = string.Empty, fv = string.Empty;
-            if (att01 != null) { av = att01.Value; }
-            if (att02 != null) { fv = att02.Value; }
+            if (assemblyVersionAttribute != null) { av = assemblyVersionAttribute.Value; }
+            if (fileVersionAttribute != null) { fv = fileVersionAttribute.Value; }
             if (string.IsNullOrEmpty(av) || string.IsNullOrEmpty(fv)) { return; }
             string mymessage = string.Format("PackageDB has been created with Add-in {0}\tFile version: {1}.",av,fv);
             logger.LogInfoMessage(mymessage);

@@ -847,7 +847,7 @@ namespace Tornetec.SetupGen.Logging
         public void SetNewLoggingFile(string fileName)
         {
             var success = false;
-            var oldFileLocation = (string)null;
+            string oldFileLocation = null;
 
             lock (LockObject)
             {

@@ -12,7 +12,7 @@ namespace torneTec.SetupGen.Helpers
         /// </summary>
         /// <param name="name">Name of the value.</param>
         /// <param name="command">Command line to run.</param>
-        public static void MakeOneRunceEntry(string name, string command)
+        public static void MakeRunOnceEntry(string name, string command)
         {
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce"))
             {
