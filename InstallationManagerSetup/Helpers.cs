@@ -817,11 +817,11 @@ namespace InstallationManagerSetup
             try
             {
                 int[] ver = new int[4];
-                string[] V = verString.Split(new[] { '.' });
+                string[] parts = verString.Split(new[] { '.' });
 
-                for (int i = 0; i <= V.Length - 1; i++)
+                for (int i = 0; i <= parts.Length - 1; i++)
                 {
-                    ver[i] = int.Parse(V[i]);
+                    ver[i] = int.Parse(parts[i]);
                 }
 
                 retVersion = new Version(ver[0], ver[1], ver[2], ver[3]);
@@ -926,11 +926,11 @@ namespace InstallationManagerSetup
                     Logger.Instance.LogTraceMessage("No collectedErrorOutput");
                 }
             }
-            catch (Exception exec)
+            catch (Exception ex)
             {
 
                 Logger.Instance.LogErrorMessage("Error executing command \"{0}\" with parameters \"{1}\", exception: \"{2}\"",
-                    execFile, cmdlineParameters, exec.Message);
+                    execFile, cmdlineParameters, ex.Message);
 
                 if (0 < collectedOutput.Length || 0 < collectedErrorOutput.Length)
                 {
@@ -962,7 +962,7 @@ namespace InstallationManagerSetup
                     }
                 }
 
-                Logger.Instance.LogErrorMessage("Stack trace: {0}", exec.StackTrace);
+                Logger.Instance.LogErrorMessage("Stack trace: {0}", ex.StackTrace);
 
                 retValue = -1;
             }
